@@ -1,0 +1,19 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace KNmIcimpBD
+{
+    [ComVisible(true), Guid("0FE44DF2-0FFB-4F37-80F8-8F437544DCAF")]    
+    public interface IKNmIcimp
+    {
+        void Set_Appserver(string valueA, string valueB);
+        int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
+        int Generic(object pDataIN, out object pDataOUT);
+        DateTime BuscarFechaServidor();
+        void ActualizarSalidas(string pStCodProg);
+        void BuscarPathProgramaArreglo(object pArrPrograma, string pStParams, string pStTipUsua, string pStCodUsua, out object pDataOUT);
+        int GenerarRMT(object pDataIN);
+        void AsignaEmpresa(object pDataIN);
+        int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
+    }
+}
