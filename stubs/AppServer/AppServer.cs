@@ -31,7 +31,7 @@ namespace AppServer
             g_usuario = usuario;
             g_clave = clave;
             ServiceHost host = new ServiceHost(typeof(AppServerStandIn));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + puerto + "/AppServer");
+            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + puerto + "/AppServer");
             host.Open();
             return host;
         }
