@@ -6,7 +6,7 @@ namespace KNmIcimpBD
     [ComVisible(true), Guid("0FE44DF2-0FFB-4F37-80F8-8F437544DCAF")]    
     public interface IKNmIcimp
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();

@@ -17,13 +17,13 @@ namespace KNmIcimpBD
         object g_data_out;
         string g_Txterror;
 
-        string g_valueA;
-        string g_valueB;
+        string g_Servidor;
+        string g_Servicio;
 
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             int i_return = ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
 
             if (i_return != 0)
@@ -503,12 +503,12 @@ namespace KNmIcimpBD
 
         #region AppServerMonitor
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStServicio)
         {
 
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new ServiceWrapper<IAppServerService>(valueA, valueB).Channel; ;
+            g_Servidor = pStServidor;
+            g_Servicio = pStServicio;
+            com = new ServiceWrapper<IAppServerService>(pStServidor, pStServicio).Channel; ;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
