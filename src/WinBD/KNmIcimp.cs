@@ -508,7 +508,7 @@ namespace KNmIcimpBD
 
             g_Servidor = pStServidor;
             g_Servicio = pStServicio;
-            com = new ServiceWrapper<IAppServerService>(pStServidor, pStServicio).Channel; ;
+            com = new ServiceWrapper<IAppServerService>(pStServidor, pStServicio).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
